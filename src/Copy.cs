@@ -369,9 +369,9 @@ namespace Copyer
         private static bool InvalidatePath(string dirFrom, string dirTo)
         {
             char[] arrInvalidChars = new char[Path.GetInvalidPathChars().Length + 2];
-            arrInvalidChars = Path.GetInvalidPathChars();
-            arrInvalidChars[Path.GetInvalidPathChars().Length - 2] = '*';
-            arrInvalidChars[Path.GetInvalidPathChars().Length - 1] = '?';
+            Path.GetInvalidPathChars().CopyTo(arrInvalidChars, 0);
+            arrInvalidChars[arrInvalidChars.Length - 2] = '*';
+            arrInvalidChars[arrInvalidChars.Length - 1] = '?';
             if (Directory.Exists(dirFrom) && dirTo.IndexOfAny(arrInvalidChars) != -1)
             {
                 Console.WriteLine("   Error in path Source or Destination!");
