@@ -66,7 +66,7 @@ namespace Copyer
                     {
                         if (!CheckExtFiles(f, extFiles))
                         {
-                            string destfile = ToDir + "\\" + Path.GetFileName(f);
+                            string destfile = ToDir + Path.DirectorySeparatorChar + Path.GetFileName(f);
                             CheckStateFile(f, destfile, log, changeFiles.ToUpper());
                             if (sec) CheckStateSecurityFiles(f, destfile, log);
                             allFiles++;
@@ -88,7 +88,7 @@ namespace Copyer
                 foreach (string folderDir in Directory.GetDirectories(FromDir))
                 {
                     string d = folderDir;
-                    CopyAll(d, ToDir + "\\" + Path.GetFileName(d), log, extFiles, sec, changeFiles);
+                    CopyAll(d, ToDir + Path.DirectorySeparatorChar + Path.GetFileName(d), log, extFiles, sec, changeFiles);
                 }
             }
             catch (Exception ex)
@@ -130,7 +130,7 @@ namespace Copyer
                         foreach (string folderFile in Directory.GetFiles(ToDir))
                         {
                             strFileIn = folderFile;
-                            string destfile = FromDir + "\\" + Path.GetFileName(strFileIn);
+                            string destfile = FromDir + Path.DirectorySeparatorChar + Path.GetFileName(strFileIn);
                             if (!File.Exists(destfile))
                             {
                                 FileInfo fi = new FileInfo(strFileIn);
@@ -156,7 +156,7 @@ namespace Copyer
                     foreach (string folderFile in Directory.GetFiles(ToDir))
                     {
                         strFileIn = folderFile;
-                        string destfile = FromDir + "\\" + Path.GetFileName(strFileIn);
+                        string destfile = FromDir + Path.DirectorySeparatorChar + Path.GetFileName(strFileIn);
                         if (!File.Exists(destfile))
                         {
                             FileInfo fi = new FileInfo(strFileIn);
@@ -182,7 +182,7 @@ namespace Copyer
                     foreach (string outFolderDir in Directory.GetDirectories(ToDir))
                     {
                         d = outFolderDir;
-                        SyncAll(FromDir + "\\" + Path.GetFileName(d), d, sampleFromDir, log);
+                        SyncAll(FromDir + Path.DirectorySeparatorChar + Path.GetFileName(d), d, sampleFromDir, log);
                     }
                 }
             }
