@@ -6,11 +6,11 @@ namespace Copyer.Tests
 {
     public class CopyTests
     {
-        // src: f1.txt ... f7.txt, and sub/s.txt
-        static GSCOPYProRunner WithTree()
+        // src: f1.txt ... fN.txt, and sub/s.txt
+        static GSCOPYProRunner WithTree(int files = 7)
         {
             var gscopy = new GSCOPYProRunner();
-            for (int i = 1; i <= 7; i++)
+            for (int i = 1; i <= files; i++)
                 gscopy.Write("src/f" + i + ".txt", "file " + i);
             gscopy.Write("src/sub/s.txt", "in sub");
             return gscopy;
@@ -94,6 +94,51 @@ namespace Copyer.Tests
                 Assert.Contains("Total files copied: 6", output);
                 Assert.Equal("in sub", File.ReadAllText(gscopy.PathOf("dst/sub/s.txt")));
                 Assert.Contains("Error: Operation is not supported on this platform.", File.ReadAllText(gscopy.PathOf("run.log")));
+            }
+        }
+
+        [Fact]
+        public void MirrorSkipsUnchangedFilesAndDeletesWhatTheSourceNoLongerHas()
+        {
+            using (var gscopy = WithTree(3))
+            {
+                gscopy.Write("src/gone/g.txt", "gone");
+                Assert.Contains("Total files copied: 5", gscopy.Run("src dst /MIR"));
+                string output = gscopy.Run("src dst /MIR");
+                Assert.Contains("Total files copied: 0", output);
+                Assert.Contains("Total files Skipped: 5", output);
+
+                File.Delete(gscopy.PathOf("src/f1.txt"));
+                Directory.Delete(gscopy.PathOf("src/gone"), true);
+                gscopy.Write("dst/sub/stray.txt", "stray");
+                output = gscopy.Run("src dst /MIR");
+                Assert.Contains("Total files Delete: 3", output);
+                Assert.Contains("Total Dir Delete: 1", output);
+                Assert.False(File.Exists(gscopy.PathOf("dst/f1.txt")));
+                Assert.False(File.Exists(gscopy.PathOf("dst/sub/stray.txt")));
+                Assert.False(Directory.Exists(gscopy.PathOf("dst/gone")));
+                Assert.True(File.Exists(gscopy.PathOf("dst/sub/s.txt")));
+            }
+        }
+
+        [Fact]
+        public void ChangedOnlyCopyReplacesFilesWhoseLengthOrTimeChanged()
+        {
+            using (var gscopy = WithTree(3))
+            {
+                gscopy.Run("src dst /COPYALL");
+                gscopy.Write("src/f2.txt", "file 2, longer");
+                string output = gscopy.Run("src dst /COPYALL /CH:L");
+                Assert.Contains("Copy replace: src/f2.txt", output);
+                Assert.Contains("Total files copied: 1", output);
+                Assert.Contains("Total files Skipped: 3", output);
+
+                gscopy.Write("src/f3.txt", "file 9");
+                File.SetLastWriteTime(gscopy.PathOf("src/f3.txt"), new System.DateTime(2021, 1, 1));
+                output = gscopy.Run("src dst /COPYALL /CH:T");
+                Assert.Contains("Copy replace: src/f3.txt", output);
+                Assert.Contains("Total files copied: 1", output);
+                Assert.Equal("file 9", File.ReadAllText(gscopy.PathOf("dst/f3.txt")));
             }
         }
     }

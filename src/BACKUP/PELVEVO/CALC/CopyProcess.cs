@@ -109,10 +109,10 @@ namespace Copyer
                 {
                     try
                     {
-                        Directory.Delete(ToDir, true);
-                        delFolders++;
                         int countAll = 0;
                         CountFileInDir(ToDir, ref countAll);
+                        Directory.Delete(ToDir, true);
+                        delFolders++;
                         delFiles += countAll;
                         if (log) Logger.WriteLog("Delete dir - " + ToDir);
                     }
@@ -277,11 +277,9 @@ namespace Copyer
                     }
 
                     // проверка атрибутов 
-                    FileSecurity fileSecIn = File.GetAccessControl(fileIn);
-                    FileSecurity fileSecOut = File.GetAccessControl(fileOut);
 
                     // без учета атрибутов для правильного сравнения разрешений из папки назначения c добавлением В и E атрибутов, размера и даты изменения, аттрибутов  
-                    if ((!EqualSecurity(fileSecIn, fileSecOut) && changeFiles.IndexOf('S') != -1)
+                    if ((changeFiles.IndexOf('S') != -1 && !EqualSecurity(File.GetAccessControl(fileIn), File.GetAccessControl(fileOut)))
                         || (fi.Length != fo.Length && changeFiles.IndexOf('L') != -1)
                         || (fi.LastWriteTime != fo.LastWriteTime  && changeFiles.IndexOf('T') != -1) 
                         ||( fi.Attributes != fo.Attributes  && changeFiles.IndexOf('A') != -1))
