@@ -230,13 +230,13 @@ namespace Copyer
                         DateTime dt1 = DateTime.Now;
                         for (int i = 2; i < strs.Count; i++)
                         {
-                            if (strs[i].ToUpper().IndexOf("COPYALL") != -1)
+                            if (strs[i].ToUpper() == "/COPYALL")
                             {
                                 CopyProcess.CountFileInDir(strs[0], ref CopyProcess.countFile);
                                 if (CopyProcess.countFile != 0) CopyProcess.step = 100 / CopyProcess.countFile;
                                 CopyProcess.CopyAll(strs[0], strs[1], p_log, XF, p_sec, CH);
                             }
-                            if (strs[i].ToUpper().IndexOf("MIR") != -1)
+                            if (strs[i].ToUpper() == "/MIR")
                             {
                                 CopyProcess.CountFileInDir(strs[0], ref CopyProcess.countFile);
                                 if (CopyProcess.countFile != 0) CopyProcess.step = 100 / CopyProcess.countFile;

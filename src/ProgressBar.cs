@@ -30,7 +30,9 @@ namespace Copyer
             string progressBar = new string(progressBarCharacter, progressBarWidth) + new string(' ', maxwidth - progressBarWidth);
             Console.Write(progressBar);
             if (string.IsNullOrEmpty(message)) message = "";
+            Console.WriteLine();
             OverwriteConsoleMessage(message);
+            Console.CursorTop--;
             Console.ForegroundColor = cc;
             Console.CursorVisible = true;
         }

@@ -23,6 +23,7 @@ namespace Copyer.Tests
             {
                 string output = gscopy.Run("src dst /COPYALL");
                 Assert.Contains("Finished copying successfully.", output);
+                Assert.Matches("▐\r?\n", output); // the bar, then the message on the line below
                 Assert.Contains("Total files copied: 6", output);
                 var copied = Directory.GetFiles(gscopy.PathOf("dst"));
                 Assert.Equal(5, copied.Length);
@@ -30,9 +31,11 @@ namespace Copyer.Tests
                     Assert.Equal(File.ReadAllText(gscopy.PathOf("src/" + Path.GetFileName(file))), File.ReadAllText(file));
                 Assert.Equal("in sub", File.ReadAllText(gscopy.PathOf("dst/sub/s.txt")));
 
-                output = gscopy.Run("src dst /COPYALL");
+                gscopy.Write("dst/keep.txt", "only in dst");
+                output = gscopy.Run("src dst /COPYALL /LOG:mirror.log");
                 Assert.Contains("Copy replace:", output);
                 Assert.Contains("Total files copied: 6", output);
+                Assert.True(File.Exists(gscopy.PathOf("dst/keep.txt")));
             }
         }
 

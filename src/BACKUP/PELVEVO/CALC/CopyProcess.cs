@@ -111,6 +111,7 @@ namespace Copyer
                     {
                         int countAll = 0;
                         CountFileInDir(ToDir, ref countAll);
+                        DeleteDir(ToDir, log);
                         Directory.Delete(ToDir, true);
                         delFolders++;
                         delFiles += countAll;
@@ -260,7 +261,7 @@ namespace Copyer
                             if (verWindows.Length > 0 && (e.Message.ToUpper().IndexOf("LOCK") != -1 || e.Message.ToUpper().IndexOf("USE") != -1 || e.Message.ToUpper().IndexOf("ЗАНЯТ") != -1))
                             {
                                 string stdOut = "";
-                                ExecuteProcess(verWindows + ".dll", "\"" + fi.DirectoryName + "\" \"" + fo.DirectoryName + "\" " + fi.Name, Environment.CurrentDirectory, 0, out stdOut);
+                                ExecuteProcess(verWindows + ".dll", "\"" + fi.DirectoryName + "\" \"" + fo.DirectoryName + "\" \"" + fi.Name + "\"", Environment.CurrentDirectory, 0, out stdOut);
                                 Console.WriteLine(stdOut);
                                 if (log) Logger.WriteLog(stdOut);
                                 if (stdOut.IndexOf("Error") == -1) { copyFiles++; bytesAll += fi.Length; }
@@ -320,7 +321,7 @@ namespace Copyer
                         {
                             Console.WriteLine(e.Message + ". Invoking open file agent.");
                             string stdOut = "";
-                            ExecuteProcess(verWindows + ".dll", "\"" + fi.DirectoryName + "\" \"" + fo.DirectoryName + "\" " + fi.Name, Environment.CurrentDirectory, 0, out stdOut);
+                            ExecuteProcess(verWindows + ".dll", "\"" + fi.DirectoryName + "\" \"" + fo.DirectoryName + "\" \"" + fi.Name + "\"", Environment.CurrentDirectory, 0, out stdOut);
                             Console.WriteLine(stdOut);
                             if (stdOut.IndexOf("Error") == -1) { copyFiles++; bytesAll += fi.Length; }
                         }
@@ -434,6 +435,7 @@ namespace Copyer
                 foreach (string folderDir in Directory.GetDirectories(dirIn))
                 {
                     string d = folderDir;
+                    DeleteDir(d, log);
                     Directory.Delete(d, true);
                 }
             }
@@ -473,7 +475,7 @@ namespace Copyer
                 {
                     string d = folderDir;
                     DeleteDir2(d, log, extFiles);
-                     Directory.Delete(d, true);
+                     if (Directory.GetFileSystemEntries(d).Length == 0) Directory.Delete(d, true);
                 }
             }
             catch (Exception ex)
@@ -554,7 +556,7 @@ namespace Copyer
             else percent = (totalBytesTransferred * 100) / totalFileSize;
 
             string txt = "Progress " + percent + "%";
-            ProgressBar.RenderConsoleProgress(0, '▐', ConsoleColor.Gray, txt);
+            ProgressBar.RenderConsoleProgress((int)percent, '▐', ConsoleColor.Gray, txt);
 
             return CopyFileCallbackAction.Continue;
         }

@@ -208,7 +208,7 @@ namespace Copyer
         AllowDecryptedDestination = 0x00000008,
         COPY_FILE_NO_BUFFERING = 0x00001000,
         All = None | FailIfDestinationExists
-        | Restartable | AllowDecryptedDestination
+        | Restartable | AllowDecryptedDestination | COPY_FILE_NO_BUFFERING
     }
     #endregion
 }
