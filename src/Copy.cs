@@ -258,9 +258,7 @@ namespace Copyer
                         }
                         Console.WriteLine();
                         DateTime dt2 = DateTime.Now;
-                        TimeSpan tm = new TimeSpan();
-
-                        tm = dt2 - dt1;
+                        TimeSpan tm = dt2 - dt1;
                         Console.WriteLine("Copy started at: " + dt1.ToLongTimeString());
                         Console.WriteLine("Copy finsihed at: " + dt2.ToLongTimeString());
                         Console.WriteLine("Total directory count: " + CopyProcess.totalDir.ToString());

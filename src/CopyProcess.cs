@@ -85,9 +85,8 @@ namespace Copyer
             // Копируем вложенные папки
             try
             {
-                foreach (string folderDir in Directory.GetDirectories(FromDir))
+                foreach (string d in Directory.GetDirectories(FromDir))
                 {
-                    string d = folderDir;
                     CopyAll(d, ToDir + Path.DirectorySeparatorChar + Path.GetFileName(d), log, extFiles, sec, changeFiles);
                 }
             }
@@ -127,10 +126,8 @@ namespace Copyer
                     // Проверка всех файлов в папке, существуют ли они в исходнике
                     try
                     {
-                        string strFileIn;
-                        foreach (string folderFile in Directory.GetFiles(ToDir))
+                        foreach (string strFileIn in Directory.GetFiles(ToDir))
                         {
-                            strFileIn = folderFile;
                             string destfile = FromDir + Path.DirectorySeparatorChar + Path.GetFileName(strFileIn);
                             if (!File.Exists(destfile))
                             {
@@ -153,10 +150,8 @@ namespace Copyer
                 // Проверка всех файлов в папке, существуют ли они в исходнике
                 try
                 {
-                    string strFileIn;
-                    foreach (string folderFile in Directory.GetFiles(ToDir))
+                    foreach (string strFileIn in Directory.GetFiles(ToDir))
                     {
-                        strFileIn = folderFile;
                         string destfile = FromDir + Path.DirectorySeparatorChar + Path.GetFileName(strFileIn);
                         if (!File.Exists(destfile))
                         {
@@ -179,10 +174,8 @@ namespace Copyer
             {
                 if (Directory.Exists(ToDir))
                 {
-                    string d;
-                    foreach (string outFolderDir in Directory.GetDirectories(ToDir))
+                    foreach (string d in Directory.GetDirectories(ToDir))
                     {
-                        d = outFolderDir;
                         SyncAll(FromDir + Path.DirectorySeparatorChar + Path.GetFileName(d), d, sampleFromDir, log);
                     }
                 }
@@ -220,10 +213,8 @@ namespace Copyer
                     countFile += di.GetFiles("*.*", SearchOption.TopDirectoryOnly).Length;
                 }
 
-                string d;
-                foreach (string folderDir in Directory.GetDirectories(FromDir))
+                foreach (string d in Directory.GetDirectories(FromDir))
                 {
-                    d = folderDir;
                     CountFileInDir(d, ref countFile);
                 }
             }
@@ -432,9 +423,8 @@ namespace Copyer
             // Удаляем вложенные папки
             try
             {
-                foreach (string folderDir in Directory.GetDirectories(dirIn))
+                foreach (string d in Directory.GetDirectories(dirIn))
                 {
-                    string d = folderDir;
                     DeleteDir(d, log);
                     Directory.Delete(d, true);
                 }
@@ -471,9 +461,8 @@ namespace Copyer
             // Удаляем вложенные папки
             try
             {
-                foreach (string folderDir in Directory.GetDirectories(FromDir))
+                foreach (string d in Directory.GetDirectories(FromDir))
                 {
-                    string d = folderDir;
                     DeleteDir2(d, log, extFiles);
                      if (Directory.GetFileSystemEntries(d).Length == 0) Directory.Delete(d, true);
                 }
